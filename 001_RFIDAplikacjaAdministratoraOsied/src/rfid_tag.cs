@@ -790,10 +790,11 @@ namespace RFID_Aplikacja_Administratora_Osiedle_Like.Models
         public static UInt16 Rfid_tag_get_crc16(Rfid_tag _rfid_tag, byte[] _nip) {
             UInt16 crc=0;
             byte[] calc = new byte[97];
-            _rfid_tag.Mem[25] = 0x00;
-            _rfid_tag.Mem[26] = 0x00;
-            Array.Copy(_rfid_tag.Mem, 0, calc, 0, _rfid_tag.Mem.Length);
-            Array.Copy(_nip, 0, calc, _rfid_tag.Mem.Length, 5);
+            byte[] mem = _rfid_tag.Mem;
+            mem[25] = 0x00;
+            mem[26] = 0x00;
+            Array.Copy(mem, 0, calc, 0, mem.Length);
+            Array.Copy(_nip, 0, calc, mem.Length, 5);
             foreach (byte element in calc)
             {
                 crc += element;
