@@ -5,7 +5,7 @@ using System.IO;
 
 
 /// <summary>
-/// Only the 32-bit view of the registry under WOW6432Node is searched.
+/// Both the native Uninstall key and the 32-bit one under WOW6432Node are searched.
 /// </summary>
 public class ApplicationCheck
 {
@@ -13,12 +13,11 @@ public class ApplicationCheck
 
     public static bool IsAppInstalledByDisplayName(string displayName)
     {
-        // Вказуємо шлях до розділу реєстру, що відповідає 32 бітам Windows на 64-бітній платформі
-        string uninstallKeyPath = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
-
         // Перевіряється, чи поточна ОС є Windows
         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
         {
+            // The 32-bit key on 64-bit Windows, then the native key (64-bit, or the only one on 32-bit Windows)
+            foreach (string uninstallKeyPath in new[] { @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall", @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall" })
             // Отримуємо доступ до вказаного ключа в локальному реєстрі
             using (RegistryKey uninstallKey = Registry.LocalMachine.OpenSubKey(uninstallKeyPath))
             {
