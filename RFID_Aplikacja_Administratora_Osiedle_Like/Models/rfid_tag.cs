@@ -370,50 +370,46 @@ namespace RFID_Aplikacja_Administratora_Osiedle_Like.Models
         public static string Rfid_get_object_number_from_object_key(string _key)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Clear();
             sb.Append(_key[2]);
             sb.Append(_key[3]);
             sb.Append(_key[0]);
             sb.Append(_key[1]);
 
-            string _hex = sb.ToString();
-            return _hex;
+            return sb.ToString();
         }
         private static byte[] Generate_MultiKey(byte[] Master_Key)
         {
-            byte[] EncryptedMasterKey;
+            byte[] DecryptedMasterKey;
             byte[] tempArray;
 
-            EncryptedMasterKey = ManufacturerKeyGenerator.DecryptMasterKey(Master_Key);
+            DecryptedMasterKey = ManufacturerKeyGenerator.DecryptMasterKey(Master_Key);
             tempArray = ManufacturerKeyGenerator.GetCodeForKeyGeneration(Master_Key);
 
             byte[] DataConcatenation = new byte[16];
 
-            Array.Copy(EncryptedMasterKey, 0, DataConcatenation, 0, 10);
-            Array.Copy(EncryptedMasterKey, 11, DataConcatenation, 10, 6);
-            byte[] tempTableMask = DataConcatenation;
+            Array.Copy(DecryptedMasterKey, 0, DataConcatenation, 0, 10);
+            Array.Copy(DecryptedMasterKey, 11, DataConcatenation, 10, 6);
 
-            byte[] _iv2 = Crypto_logic.GenerateIvFromSeed(new byte[1], 1);
-            Crypto_logic cryptoManager2 = new Crypto_logic(tempTableMask, _iv2);
-            return cryptoManager2.Encrypt(tempArray);
+            byte[] _iv = Crypto_logic.GenerateIvFromSeed(new byte[1], 1);
+            Crypto_logic cryptoManager = new Crypto_logic(DataConcatenation, _iv);
+            return cryptoManager.Encrypt(tempArray);
         }
         public static byte[] Generate_SingleKey(byte[] Master_Key, UInt16 Object_number)
         {
-            byte[] EncryptedMasterKey;
+            byte[] DecryptedMasterKey;
             byte[] tempArray=new byte[2];
             tempArray[0] = (byte)Object_number;
             tempArray[1] = (byte)(Object_number >> 8);
-            EncryptedMasterKey = ManufacturerKeyGenerator.DecryptMasterKey(Master_Key);
+            DecryptedMasterKey = ManufacturerKeyGenerator.DecryptMasterKey(Master_Key);
 
             byte[] DataConcatenation = new byte[16];
 
-            Array.Copy(EncryptedMasterKey, 0, DataConcatenation, 0, 10);
-            Array.Copy(EncryptedMasterKey, 11, DataConcatenation, 10, 6);
-            byte[] tempTableMask = DataConcatenation;
+            Array.Copy(DecryptedMasterKey, 0, DataConcatenation, 0, 10);
+            Array.Copy(DecryptedMasterKey, 11, DataConcatenation, 10, 6);
 
-            byte[] _iv2 = Crypto_logic.GenerateIvFromSeed(new byte[1], 1);
-            Crypto_logic cryptoManager2 = new Crypto_logic(tempTableMask, _iv2);
-            byte[] single_key= cryptoManager2.Encrypt(tempArray);
+            byte[] _iv = Crypto_logic.GenerateIvFromSeed(new byte[1], 1);
+            Crypto_logic cryptoManager = new Crypto_logic(DataConcatenation, _iv);
+            byte[] single_key= cryptoManager.Encrypt(tempArray);
             Array.Copy(tempArray, 0, single_key, 0, 2);
             return single_key;
         }
@@ -751,7 +747,7 @@ namespace RFID_Aplikacja_Administratora_Osiedle_Like.Models
                 }
                 found_known = false;
             }
-            return (object_ids.ToArray(), nrs.ToArray(),key_refs.ToArray(),NIP.ToArray());
+            return (object_ids.ToArray(), nrs.ToArray(),key_refs.ToArray(),NIP);
         }
         public static bool Rfid_tag_is_empty(Rfid_tag _rfid_tag)
         {
