@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-// J7 uninstall cleanup
+// uninstall cleanup
 public class ApplicationCheckTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using System.Text;
 using RFID_Aplikacja_Administratora_Osiedle_Like.Models;
 using Xunit;
 
-// J2 manufacturer and J3 installer authorization
+// manufacturer and installer authorization
 public class AuthorizationTests
 {
     private static Rfid_tag Tag(byte seed)

@@ -3,7 +3,7 @@ using System.Linq;
 using RFID_Aplikacja_Administratora_Osiedle_Like.Models;
 using Xunit;
 
-// J1 tag memory and J6 installer sum check
+// tag memory and the installer sum check
 public class RfidTagTests
 {
     [Fact]

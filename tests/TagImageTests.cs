@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 using RFID_Aplikacja_Administratora_Osiedle_Like.Models;
 using Xunit;
 
-// J4 tag image to burn and J5 card recognition
+// tag image to burn and card recognition
 public class TagImageTests
 {
     private static readonly byte[] Tid = Enumerable.Range(0x30, 16).Select(i => (byte)i).ToArray();
